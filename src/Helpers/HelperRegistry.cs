@@ -1,0 +1,179 @@
+using System;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Windows;
+using Microsoft.Win32;
+
+namespace PELRETEC.Helpers
+{
+    /// <summary>
+    /// Wraps registry read, write and delete, retrying once after taking ownership when access is
+    /// denied.
+    /// </summary>
+    public class HelperRegistry
+    {
+        /// <summary>
+        /// Returns null for any section not listed, and every caller then skips the work through
+        /// null-conditional calls.
+        /// </summary>
+        private static RegistryKey RegistryKeySection(SectionEnum section)
+        {
+            RegistryKey regKey = null;
+            switch (section)
+            {
+                case SectionEnum.Root:
+                    regKey = Registry.ClassesRoot;
+                    break;
+                case SectionEnum.User:
+                    regKey = Registry.CurrentUser;
+                    break;
+                case SectionEnum.Machine:
+                    regKey = Registry.LocalMachine;
+                    break;
+                case SectionEnum.Users:
+                    regKey = Registry.Users;
+                    break;
+                case SectionEnum.Config:
+                    regKey = Registry.CurrentConfig;
+                    break;
+            }
+
+            return regKey;
+        }
+
+        private enum RegistryAction
+        {
+            Open,
+            Create
+        }
+
+        private RegistryKey TryOpenOrCreateSubKey(RegistryAction action, SectionEnum section, RegistryKey key, string path)
+        {
+            try
+            {
+                // OpenSubKey without a writable flag opens read-only, so keys from the Open action
+                // cannot be written to.
+                key = action == RegistryAction.Create ? key?.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree) : key?.OpenSubKey(path);
+            }
+            catch (Exception e)
+            {
+                // -2147024891 is HRESULT 0x80070005, access denied; -2146233078 is the HResult
+                // carried by SecurityException.
+                switch (e.HResult)
+                {
+                    // If "Permission denied".
+                    case -2147024891:
+                        // Grant access and retry.
+                        GrantAccess(section, path);
+                        // The retry is not wrapped, so a second failure after granting access
+                        // propagates to the caller.
+                        key = action == RegistryAction.Create ? key?.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree) : key?.OpenSubKey(path);
+                        break;
+                    // If "Requested registry access is not allowed".
+                    case -2146233078:
+                        // In this case key keeps the hive root, so the method returns the hive
+                        // rather than the subkey.
+                        MessageBox.Show("Requested registry access is not allowed. Grant access to \"" + key?.Name + "/" + path + "\" manually.", "Warnging", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        break;
+                    default:
+                        Console.WriteLine(e);
+                        // Any other error is logged and rethrown with its stack trace intact.
+                        throw;
+                }
+            }
+
+            return key;
+        }
+
+        public RegistryKey RegistryOpenSubKey(SectionEnum section, string path)
+        {
+            RegistryKey key = RegistryKeySection(section);
+            key = TryOpenOrCreateSubKey(RegistryAction.Open, section, key, path);
+
+            return key;
+        }
+
+        public bool RegistryCheck(SectionEnum section, string path, string name, ref object value)
+        {
+            var key = RegistryOpenSubKey(section, path);
+            // A missing key, missing value or null hive all return false and leave value
+            // unchanged.
+            if (key?.GetValue(name) == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                value = key.GetValue(name);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Creates the whole path if needed; a failure to set the value is silently dropped.
+        /// </summary>
+        public void RegistryCreate(SectionEnum section, string path, string name, object value, RegistryValueKind valueKind)
+        {
+            RegistryKey key = RegistryKeySection(section);
+            key = TryOpenOrCreateSubKey(RegistryAction.Create, section, key, path);
+
+            try
+            {
+                key?.SetValue(name, value, valueKind);
+            }
+            catch
+            {
+                // ignored
+            }
+        }
+
+        public void RegistryDelete(SectionEnum section, string path, string name)
+        {
+            RegistryKey key = RegistryKeySection(section);
+            // Create is used so a missing path does not return null; as a side effect, deleting
+            // from a path that did not exist creates it empty.
+            key = TryOpenOrCreateSubKey(RegistryAction.Create, section, key, path);
+
+            try
+            {
+                // DeleteValue throws when the value is absent, and that is swallowed, so deleting
+                // twice is harmless.
+                key?.DeleteValue(name);
+            }
+            catch
+            {
+                // ignored
+            }
+        }
+
+        private void GrantAccess(SectionEnum section, string path)
+        {
+            RegistryKey regKey = RegistryKeySection(section);
+            var securityUser = Environment.UserDomainName + "\\" + Environment.UserName;
+
+            var key = regKey?.OpenSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree,
+                RegistryRights.QueryValues | RegistryRights.EnumerateSubKeys | RegistryRights.Notify |
+                RegistryRights.ReadPermissions | RegistryRights.ChangePermissions);
+
+            RegistrySecurity keySecurity = new RegistrySecurity();
+            // InheritOnly means the full-control rule applies to children, not to the key itself,
+            // and the new security object replaces the key's existing access list.
+            keySecurity.AddAccessRule(new RegistryAccessRule(securityUser, RegistryRights.FullControl,
+                InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
+            key?.SetAccessControl(keySecurity);
+
+            var keySecure = regKey?.OpenSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree,
+                RegistryRights.FullControl);
+
+            // Ownership is set last, through a second handle opened with FullControl after the
+            // rule was written.
+            keySecurity.SetOwner(new NTAccount(securityUser));
+            keySecure?.SetAccessControl(keySecurity);
+        }
+    }
+}
