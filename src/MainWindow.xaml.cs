@@ -72,7 +72,7 @@ namespace PELRETEC
 
                 try
                 {
-                    if (Helper.WinVersion >= Win_Ver.Win_10)
+                    if (Helper.WinVersion >= WinVersionEnum.Win10)
                     {
                         object colorPrev = null;
                         var colorCheck = Helper.Reg.RegistryCheck(SectionEnum.User, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Accent", "AccentColorMenu", ref colorPrev);
@@ -310,7 +310,7 @@ namespace PELRETEC
 
             // Appx is built only when not disabled and only on Windows 8 or later. Otherwise its
             // tab, nav item and main-page button are collapsed.
-            if (!Helper.NoAppx && Helper.WinVersion >= Win_Ver.Win_8)
+            if (!Helper.NoAppx && Helper.WinVersion >= WinVersionEnum.Win8)
             {
                 _mainWindowFunc.SplashStatusUpdate("Appx");
                 AppxGrid = new Appx();

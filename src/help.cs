@@ -18,6 +18,10 @@ using System.Xml;
 using System.Net.Sockets;
 using System.Linq;
 using IWshRuntimeLibrary;
+using PELRETEC.Helpers;
+using System.Diagnostics;
+using System.Globalization;
+using System.Security.AccessControl;
 
 namespace PELRETEC
 {
@@ -31,7 +35,7 @@ namespace PELRETEC
         public byte PELRETEC_UpdateStatus;
 
         // Windows 7 or Windows 8.1 or Windows 10
-        public string WinVersion;
+        public WinVersionEnum WinVersion;
 
         // Professional or Enterprise
         public string WinEditionID;
@@ -39,11 +43,11 @@ namespace PELRETEC
         // Is it a supported OS
         public bool SupportedOS = false;
         
-        // 0 - Supported, 1 - Unsupported Reason: Windows 10 Insider, 2 - Unsupported Reason: Windows 10 Preview
+        // 0 - Supported, 1 - Unsupported Reason: Windows 10 Insider, 2 - Unsupported Reason: Windows 10 Preview, 3 - ProductName not found
         public byte UnsupportedReason = 0;
 
         // Windows 10 release id, e.g. 1607 - Anniversary Update, 1703 - Creators Update, 1709 - Fall Creators Update
-        public int W10Build;
+        public int ReleaseId;
 
         // Windows UI culture name
         public string CurrentCulture;
@@ -73,13 +77,13 @@ namespace PELRETEC
         /// "-noappx" when true
         /// default is false
         /// </summary>
-        public bool noappx = false;
+        public bool NoAppx = false;
 
         /// <summary>
         /// "-nofw" when true
         /// default is false
         /// </summary>
-        public bool nofw = false;
+        public bool NoFw = false;
 
         /// <summary>
         /// "-default" when true
@@ -94,10 +98,10 @@ namespace PELRETEC
         public bool privacyAll = false;
 
         /// <summary>
-        /// "-includeAdd" when true
+        /// "-includeAdv" when true
         /// default is false
         /// </summary>
-        public bool includeAdd = false;
+        public bool IncludeAdv = false;
 
         /// <summary>
         /// "-security" when true
@@ -127,12 +131,62 @@ namespace PELRETEC
         /// "-proxy" when not null
         /// default is null
         /// </summary>
-        public string proxy = null;
+        public string Proxy = null;
 
         /// <summary>
         /// Header text taken from the signed message file
         /// </summary>
-        public string header = "";
+        public string Header = "";
+
+        /// <summary>
+        /// Release phase of this build; a beta compares the server's version with CurrentStable.
+        /// </summary>
+        public bool IsBeta = false;
+        public bool IsRc = false;
+        public string CurrentStable = "4.0.0";
+
+        /// <summary>
+        /// "-locale", or a Config.cfg language other than the system's, forces the culture
+        /// </summary>
+        public bool LocaleForced = false;
+
+        /// <summary>
+        /// "-help", "-install" ["all"], "-multipleInstances", "-restorePoint", "-saveState",
+        /// "-recommended", "-pro", "-showAppxErrors", "-noMOcheck", "-wfpOnly"
+        /// </summary>
+        public bool MakeReadMe = false;
+        public string Install = null;
+        public bool MultipleInstances = false;
+        public bool RestorePoint = false;
+        public bool SaveState = false;
+        public bool Recommended = false;
+        public bool proMode = false;
+        public bool showAppxErrors = false;
+        public bool NoMOcheck = false;
+        public bool WfpOnly = false;
+
+        /// <summary>
+        /// "-dumpRules" ["path"]: rules.txt in the working folder, or in DumpRulesPath
+        /// </summary>
+        public bool DumpRules = false;
+        public string DumpRulesPath = "";
+
+        /// <summary>
+        /// "-defender" and "-wfp": 0 for "off", 1 for "on", -1 leaves the switch as it is
+        /// </summary>
+        public int DefenderArg = -1;
+        public int WfpArg = -1;
+
+        /// <summary>
+        /// Set when a group policy changed, so the policy is refreshed on exit
+        /// </summary>
+        public bool GpUpdate = false;
+
+        public HelperConfigFile ConfigFile = new HelperConfigFile();
+        public HelperRegistry Reg = new HelperRegistry();
+        public HelperGpo Gpo = new HelperGpo();
+        public HelperService Service = new HelperService();
+        public HelperScheduler Scheduler = new HelperScheduler();
         
         /// <summary>
         /// Matched against EditionID by substring, so "Pro" also accepts "Professional" and "Core"
@@ -178,35 +232,35 @@ namespace PELRETEC
                 // Vista shares the Windows 7 edition list.
                 if (OSStr.StartsWith("Windows Vista"))
                 {
-                    WinVersion = "Windows Vista";
+                    WinVersion = WinVersionEnum.Vista;
                     foreach (string s in OSList7)
                         if (WinEditionID.Contains(s))
                             SupportedOS = true;
                 }
                 else if (OSStr.StartsWith("Windows 7"))
                 {
-                    WinVersion = "Windows 7";
+                    WinVersion = WinVersionEnum.Win7;
                     foreach (string s in OSList7)
                         if (WinEditionID.Contains(s))
                             SupportedOS = true;
                 }
                 else if (OSStr.StartsWith("Windows 8.1"))
                 {
-                    WinVersion = "Windows 8.1";
+                    WinVersion = WinVersionEnum.Win81;
                     foreach (string s in OSList8)
                         if (WinEditionID.Contains(s))
                             SupportedOS = true;
                 }
                 else if (OSStr.StartsWith("Windows 8"))
                 {
-                    WinVersion = "Windows 8";
+                    WinVersion = WinVersionEnum.Win8;
                     foreach (string s in OSList8)
                         if (WinEditionID.Contains(s))
                             SupportedOS = true;
                 }
                 else if (OSStr.StartsWith("Windows 10"))
                 {
-                    WinVersion = "Windows 10";
+                    WinVersion = WinVersionEnum.Win10;
                     foreach (string s in OSList10)
                         if (WinEditionID.Contains(s))
                             SupportedOS = true;
@@ -230,7 +284,8 @@ namespace PELRETEC
                 // Reached when a registry value is missing or null. Any support result set before
                 // the failure is kept. If ProductName matches no prefix, WinVersion stays null and
                 // SupportedOS false.
-                WinVersion = "Windows 7";
+                WinVersion = WinVersionEnum.Win7;
+                UnsupportedReason = 3;
             }
 
             try
@@ -245,11 +300,16 @@ namespace PELRETEC
             try
             {
                 // A missing ReleaseId converts to 0. A non-numeric value throws and also gives 0.
-                W10Build = Convert.ToInt32(WindowsVersion("ReleaseId"), 10);
+                ReleaseId = Convert.ToInt32(WindowsVersion("ReleaseId"), 10);
+                // Windows 11 still names itself Windows 10 in ProductName; its builds start at 22000.
+                if (WinVersion == WinVersionEnum.Win10 && Convert.ToInt32(WindowsVersion("CurrentBuild"), 10) >= 22000)
+                    WinVersion = WinVersionEnum.Win11;
+                else if (WinVersion == WinVersionEnum.Win10 && ReleaseId >= 1809)
+                    WinVersion = WinVersionEnum.Win10_1809;
             }
             catch
             {
-                W10Build = 0;
+                ReleaseId = 0;
             }
 
             try
@@ -280,13 +340,13 @@ namespace PELRETEC
                 // Handle don't backup Appx packages argument
                 if (StartArgs.Contains("-noappx"))
                 {
-                    noappx = true;
+                    NoAppx = true;
                 }
 
                 // Handle don't create firewall backup
                 if (StartArgs.Contains("-nofw"))
                 {
-                    nofw = true;
+                    NoFw = true;
                 }
 
                 // Handle settings in -privacy over the default list
@@ -303,9 +363,9 @@ namespace PELRETEC
                 }
 
                 // Include additional services and tasks in the list
-                if (StartArgs.Contains("-includeAdd"))
+                if (StartArgs.Contains("-includeAdv"))
                 {
-                    includeAdd = true;
+                    IncludeAdv = true;
                 }
 
                 // The applicaiton shall apply other anti-telemetry protection
@@ -337,12 +397,54 @@ namespace PELRETEC
                 }
 
                 // Configure proxy server altenatives:
-                //   -proxy "none"
+                //   -proxy "" (offline)
                 //   -proxy "user:pass@SERVER_IP:SERVER_PORT"
                 //   -proxy "SERVER_IP:SERVER_PORT"
                 if (StartArgs.Contains(@"-proxy"))
                 {
-                    proxy = StartArgs[StartArgs.IndexOf(@"-proxy") + 1];
+                    Proxy = StartArgs[StartArgs.IndexOf(@"-proxy") + 1];
+                }
+
+                MakeReadMe = StartArgs.Contains("-help");
+                MultipleInstances = StartArgs.Contains("-multipleInstances");
+                RestorePoint = StartArgs.Contains("-restorePoint");
+                SaveState = StartArgs.Contains("-saveState");
+                Recommended = StartArgs.Contains("-recommended");
+                proMode = StartArgs.Contains("-pro");
+                showAppxErrors = StartArgs.Contains("-showAppxErrors");
+                NoMOcheck = StartArgs.Contains("-noMOcheck");
+                WfpOnly = StartArgs.Contains("-wfpOnly");
+
+                // Arguments whose value may be left out: -install ["all"], -dumpRules ["path"]
+                string OptionalValue(string arg) => StartArgs.IndexOf(arg) + 1 < StartArgs.Count && !StartArgs[StartArgs.IndexOf(arg) + 1].StartsWith("-") ? StartArgs[StartArgs.IndexOf(arg) + 1] : "";
+
+                if (StartArgs.Contains("-install"))
+                {
+                    Install = OptionalValue("-install");
+                }
+
+                if (StartArgs.Contains("-dumpRules"))
+                {
+                    DumpRules = true;
+                    DumpRulesPath = OptionalValue("-dumpRules");
+                }
+
+                if (StartArgs.Contains("-defender"))
+                {
+                    DefenderArg = OptionalValue("-defender") == "on" ? 1 : OptionalValue("-defender") == "off" ? 0 : -1;
+                }
+
+                if (StartArgs.Contains("-wfp"))
+                {
+                    WfpArg = OptionalValue("-wfp") == "on" ? 1 : OptionalValue("-wfp") == "off" ? 0 : -1;
+                }
+
+                // Forces the culture of the texts, e.g. -locale "en-US"
+                if (StartArgs.Contains("-locale"))
+                {
+                    CurrentCulture = new CultureInfo(OptionalValue("-locale")).Name;
+                    ConfigFile.LocaleArg = true;
+                    LocaleForced = true;
                 }
             }
             catch
@@ -356,7 +458,7 @@ namespace PELRETEC
                 {
                     // Load returns "" rather than throwing when the file is absent, undecryptable
                     // or unsigned.
-                    header = XDocumentLoader.Load();
+                    Header = XDocumentLoader.Load();
                     XDocumentLoader = null;
                 }
                 catch
@@ -394,65 +496,7 @@ namespace PELRETEC
             catch
             {
                 // Failures are shown as a localized warning, and nothing is thrown to the caller.
-                MessageBox.Show(MainWindow.localization.LocalizationElementsMap["CPS_failed"], "", MessageBoxButton.OK, MessageBoxImage.Warning);
-            }
-        }
-        public void SetServiceStartupType(string serviceName, string startupType)
-        {
-            // No catch here, so WMI errors such as an unknown service reach the caller.
-            using (ManagementObject wmiService = new ManagementObject(string.Format("Win32_Service.Name=\"{0}\"", serviceName)))
-            {
-                // Set StartMode Parameter
-                wmiService.InvokeMethod("ChangeStartMode", new object[] { startupType });
-            }
-        }
-        public string GetServiceStartupType(string serviceName)
-        {
-            // Escapes backslashes and single quotes for the WQL string literal, e.g. a'b becomes
-            // a\'b. Null is queried as an empty name.
-            string escapedName = (serviceName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
-            ManagementObjectSearcher service = new ManagementObjectSearcher(String.Format("SELECT * FROM Win32_Service WHERE Name = '{0}'", escapedName));
-            if (service == null) return "<null>";
-            try
-            {
-                // Returns the first match's StartMode. With no matching service the loop is empty
-                // and "<null>" is returned.
-                foreach (var s in service.Get()) return ((ManagementObject)s).GetPropertyValue("StartMode").ToString();
-            }
-            catch
-            {
-                return "<null>";
-            }
-            return "<null>";
-        }
-        public string GetServiceDisplayName(string serviceName)
-        {
-            try
-            {
-                // Any failure, such as an unknown service or an empty property, gives "Not
-                // found.".
-                using (ManagementObject managementObject = new ManagementObject(new ManagementPath(string.Format("Win32_Service.Name='{0}'", serviceName))))
-                {
-                    return managementObject["DisplayName"].ToString();
-                }
-            }
-            catch
-            {
-                return "Not found.";
-            }
-        }
-        public string GetServiceDescription(string serviceName)
-        {
-            try
-            {
-                using (ManagementObject managementObject = new ManagementObject(new ManagementPath(string.Format("Win32_Service.Name='{0}'", serviceName))))
-                {
-                    return managementObject["Description"].ToString();
-                }
-            }
-            catch
-            {
-                return "Not found.";
+                MessageBox.Show(MainWindow.Localization.LocalizationElementsMap["CPS_failed"], "", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
         /// <summary>
@@ -542,8 +586,9 @@ namespace PELRETEC
             // Returns null when the value is missing, which callers above rely on catching.
             return (string)Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion").GetValue(Parameter);
         }
-        public void ExceptionDialog(Exception ex, string Text, string Caption, bool TerminateApp, bool StartupError)
+        public void ExceptionDialog(Exception ex, string Text, ExceptionType Type = ExceptionType.Error, bool TerminateApp = true, bool StartupError = true)
         {
+            string Caption = Type.ToString();
             ExceptionWindow exceptionWindow = new ExceptionWindow(ex, PELRETEC_UpdateStatus);
             // Exits with code 0 only when the dialog returns OK. Otherwise control returns to the
             // caller.
@@ -556,7 +601,7 @@ namespace PELRETEC
         {
             // See https://support.microsoft.com/en-us/help/940517/recommended-settings-for-restore-points-and-shadow-copies-for-system
             // According to Microsoft, setting SystemRestorePointCreationFrequency registry value to zero is recommended.
-            if ((WinVersion.StartsWith("Windows 8")) || (WinVersion.Equals("Windows 10")))
+            if (WinVersion >= WinVersionEnum.Win8)
             {
                 int regValue = 0;
                 // Written only when absent, so an existing value, even non-zero, is left as it is.
@@ -651,6 +696,99 @@ namespace PELRETEC
             {
                 return "";
             }
+        }
+        /// <summary>
+        /// Starts a program; with wait it runs hidden and is waited for.
+        /// </summary>
+        public void RunCommand(string fileName, string arguments, bool wait)
+        {
+            var process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = !wait, CreateNoWindow = wait });
+            if (wait) process?.WaitForExit();
+        }
+
+        /// <summary>
+        /// The clipboard can be held by another process, so setting it is tried up to 5 times
+        /// with 100 ms pauses; false when every try failed.
+        /// </summary>
+        public bool Copy2Buffer(string text)
+        {
+            for (int retries = 0; retries < 5; retries++)
+            {
+                try
+                {
+                    Clipboard.SetDataObject(text);
+                    return true;
+                }
+                catch
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// False when the file is absent. lockedDown tells whether everyone is denied running it.
+        /// </summary>
+        public bool CheckFileAccess(out bool lockedDown, string path, string file)
+        {
+            lockedDown = false;
+            if (!System.IO.File.Exists(path + file)) return false;
+            foreach (FileSystemAccessRule rule in System.IO.File.GetAccessControl(path + file).GetAccessRules(true, false, typeof(SecurityIdentifier)))
+                if (rule.AccessControlType == AccessControlType.Deny && rule.IdentityReference.Value == "S-1-1-0" && (rule.FileSystemRights & FileSystemRights.ExecuteFile) != 0)
+                    lockedDown = true;
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the file from TrustedInstaller, then denies or allows everyone to run it again.
+        /// </summary>
+        public void SwitchFileAccess(bool allow, string path, string file)
+        {
+            if (!System.IO.File.Exists(path + file)) return;
+            RunCommand("takeown", $"/f \"{path + file}\" /a", true);
+            RunCommand("icacls", allow ? $"\"{path + file}\" /remove:d *S-1-1-0" : $"\"{path + file}\" /deny *S-1-1-0:(RX)", true);
+        }
+
+        private const string TakeOwnershipCommand = "cmd.exe /c takeown /f \"%1\" && icacls \"%1\" /grant administrators:F";
+
+        /// <summary>
+        /// The "Take ownership" entry of the files' context menu.
+        /// </summary>
+        public bool CheckTakeOwnerShip()
+        {
+            object value = null;
+            return Reg.RegistryCheck(SectionEnum.Root, @"*\shell\runas\command", "", ref value) && TakeOwnershipCommand.Equals(value);
+        }
+
+        public void SwitchTakeOwnerShip(bool on)
+        {
+            if (on)
+            {
+                Reg.RegistryCreate(SectionEnum.Root, @"*\shell\runas", "", "Take ownership", Microsoft.Win32.RegistryValueKind.String);
+                Reg.RegistryCreate(SectionEnum.Root, @"*\shell\runas\command", "", TakeOwnershipCommand, Microsoft.Win32.RegistryValueKind.String);
+                Reg.RegistryCreate(SectionEnum.Root, @"*\shell\runas\command", "IsolatedCommand", TakeOwnershipCommand, Microsoft.Win32.RegistryValueKind.String);
+            }
+            else
+                Registry.ClassesRoot.DeleteSubKeyTree(@"*\shell\runas", false);
+        }
+
+        /// <summary>
+        /// Settings, Privacy, Inking and typing personalization: the learning of ink, text and
+        /// contacts for the user's dictionary.
+        /// </summary>
+        public bool CheckInkingTypingPersonalization()
+        {
+            object value = null;
+            return Reg.RegistryCheck(SectionEnum.User, @"Software\Microsoft\InputPersonalization", "RestrictImplicitTextCollection", ref value) && value is int i && i == 0;
+        }
+
+        public void SwitchInkingTypingPersonalization(bool on)
+        {
+            Reg.RegistryCreate(SectionEnum.User, @"Software\Microsoft\InputPersonalization", "RestrictImplicitInkCollection", on ? 0 : 1, Microsoft.Win32.RegistryValueKind.DWord);
+            Reg.RegistryCreate(SectionEnum.User, @"Software\Microsoft\InputPersonalization", "RestrictImplicitTextCollection", on ? 0 : 1, Microsoft.Win32.RegistryValueKind.DWord);
+            Reg.RegistryCreate(SectionEnum.User, @"Software\Microsoft\InputPersonalization\TrainedDataStore", "HarvestContacts", on ? 1 : 0, Microsoft.Win32.RegistryValueKind.DWord);
+            Reg.RegistryCreate(SectionEnum.User, @"Software\Microsoft\Personalization\Settings", "AcceptedPrivacyPolicy", on ? 1 : 0, Microsoft.Win32.RegistryValueKind.DWord);
         }
     }
 
@@ -804,4 +942,19 @@ namespace PELRETEC
             }
         }
     }
+}
+
+namespace PELRETEC.Helpers
+{
+    public enum SectionEnum { Root, User, Machine, Users, Config }
+
+    public enum ExceptionType { Warning, Error }
+
+    /// <summary>
+    /// Ordered, so a version compares with the ones before it; Win10_1809 is Windows 10 from
+    /// release 1809 on.
+    /// </summary>
+    public enum WinVersionEnum { Vista, Win7, Win8, Win81, Win10, Win10_1809, Win11 }
+
+    public enum LockedTaskEnum { BackgroundUploadTask, PerformRemediation, ScheduleScanStaticTask, ScheduleScan, ScheduleWakeToWork, ScheduleWork }
 }

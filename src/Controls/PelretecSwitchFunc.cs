@@ -8,8 +8,8 @@ using System.Windows;
 using Microsoft.Win32;
 using TaskScheduler;
 using PELRETEC.Helpers;
-using PELRETEC.Lang;
-using PELRETEC.Pages;
+using PELRETEC.Localization;
+using PELRETEC.Panels;
 
 namespace PELRETEC.Controls
 {

@@ -5,7 +5,7 @@ namespace PELRETEC.Helpers
     /// <summary>
     /// Being a struct, assignment copies every field; fields left unset stay null, zero or false.
     /// </summary>
-    public struct TelParams
+    public struct SwitchParameters
     {
         public SectionEnum Section;
         public string Path;

@@ -1,0 +1,6 @@
+namespace PELRETEC.Helpers
+{
+    public class HelperScheduler
+    {
+    }
+}
