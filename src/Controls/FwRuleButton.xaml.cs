@@ -75,9 +75,7 @@ namespace PELRETEC.Controls
 
         public void HeaderStatus(bool ruleDisabled)
         {
-            // This only ever shows the status; passing false does not hide it again.
-            if (ruleDisabled)
-            { RuleStatus.Visibility = Visibility.Visible; }
+            RuleStatus.Visibility = ruleDisabled ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>

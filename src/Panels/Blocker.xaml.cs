@@ -17,6 +17,10 @@ namespace PELRETEC.Panels
         {
             InitializeComponent();
 
+            // Set in the constructor rather than in Localization, so this message is translated
+            // before the panel loads; Setup may replace it.
+            BlockingMethodMessage.Text = MainWindow.Localization.LocalizationElementsMap["message_blocker_1"];
+
             // BlockerFunc gets the controls it drives before Setup, so Setup can read and change
             // their state.
             _blockerFunc = new BlockerFunc
@@ -52,10 +56,6 @@ namespace PELRETEC.Panels
 
             // Stays hidden until the first successful copy.
             IpListCopiedText.Visibility = Visibility.Hidden;
-
-            // Set in the constructor rather than in Localization, so this message is translated
-            // before the panel loads.
-            BlockingMethodMessage.Text = MainWindow.Localization.LocalizationElementsMap["message_blocker_1"];
 
             // When rules are to be dumped, the copy runs at startup with null args; a null event
             // passes the key check, so the copy is not skipped.

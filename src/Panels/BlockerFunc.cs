@@ -406,7 +406,7 @@ namespace PELRETEC.Panels
         public void Defender_Click()
         {
             // This is a re-entrancy guard: the switch is made non-hit-testable while it works, and
-            // Setup turns hit testing back on afterwards.
+            // hit testing is turned back on when it is done.
             if (!DefenderButton.IsHitTestVisible || !DefenderButton.IsEnabled)
                 return;
 
@@ -479,6 +479,8 @@ namespace PELRETEC.Panels
                 if (WfpButton.IsChecked == true)
                     SetupRuleButtons();
             }
+
+            DefenderButton.IsHitTestVisible = true;
         }
 
         public void Wfp_Click()
@@ -543,6 +545,8 @@ namespace PELRETEC.Panels
                 if (DefenderButton.IsChecked == true) //We are either running with only the firewall or combined
                     SetupRuleButtons();
             }
+
+            WfpButton.IsHitTestVisible = true;
         }
 
         /// <summary>
