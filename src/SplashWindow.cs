@@ -27,9 +27,9 @@ namespace PELRETEC
             }
             else
             {
-                // Reads the static MainWindow.helper, which must be set before a version splash is
+                // Reads the static MainWindow.Helper, which must be set before a version splash is
                 // built.
-                Version_Label.Content = MainWindow.helper.PELRETEC_Version;
+                Version_Label.Content = MainWindow.Helper.PELRETEC_Version;
                 Status_Label.Visibility = Visibility.Collapsed;
             }
         }

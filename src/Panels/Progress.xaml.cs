@@ -70,7 +70,7 @@ namespace PELRETEC.Panels
         {
             if(Application.Current.MainWindow != null)
             {
-                ((MainWindow) Application.Current.MainWindow).NavBarRow.Height = new GridLength(50);
+                ((MainWindow) Application.Current.MainWindow).NavBarRow.Height = new GridLength(52);
                 ((MainWindow) Application.Current.MainWindow).NavBarLineRow.Height = new GridLength(1);
                 ((MainWindow) Application.Current.MainWindow).MainTabControl.SelectedIndex = _previousTabitem;
             }
