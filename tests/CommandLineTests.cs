@@ -29,9 +29,7 @@ namespace PELRETEC.Tests
 
             object after = null;
             Assert.True(reg.RegistryCheck(SectionEnum.User, "Environment", "Path", ref after));
-            Assert.EndsWith(";" + folder, (string)after);
-            Assert.Equal(((string)after).IndexOf(folder), ((string)after).LastIndexOf(folder));
-            Assert.StartsWith((string)before, ((string)after).TrimStart(';'));
+            Assert.Equal((string)before == "" ? folder : before + ";" + folder, after);
         }
     }
 }
