@@ -49,7 +49,7 @@ namespace PELRETEC.Panels
             }
             catch (Exception ex)
             {
-                MainWindow.Helper.ExceptionDialog(ex, "SetupAppx failed.", ExceptionType.Error);
+                MainWindow.Helper.ExceptionDialog(ex, "SetupAppx failed.", ExceptionType.Error, false);
             }
 
             Localization();

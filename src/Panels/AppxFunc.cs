@@ -62,7 +62,7 @@ namespace PELRETEC.Panels
                     }
                     catch (Exception e)
                     {
-                        MainWindow.Helper.ExceptionDialog(e, "SetupAppx failed to setup package for " + app.Name, PELRETEC.Helpers.ExceptionType.Error);
+                        MainWindow.Helper.ExceptionDialog(e, "SetupAppx failed to setup package for " + app.Name, PELRETEC.Helpers.ExceptionType.Error, false);
                     }
                 }
             }
