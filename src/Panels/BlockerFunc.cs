@@ -61,7 +61,7 @@ namespace PELRETEC.Panels
             try
             {
                 //Without the Windows firewall service the defender object can be null
-                if (_defender.FireWallServiceExist && !MainWindow.Helper.WfpOnly) 
+                if (_defender?.FireWallServiceExist == true && !MainWindow.Helper.WfpOnly) 
                 {
                     //Defender can be present but set to wfp only by registry
                     DefenderButton.IsEnabled = true;
@@ -516,7 +516,7 @@ namespace PELRETEC.Panels
                 else
                 {
                     //Tru wfp with the firewall running without windows firewall service!
-                    if (_defender.FireWallServiceExist && !MainWindow.Helper.WfpOnly)
+                    if (_defender?.FireWallServiceExist == true && !MainWindow.Helper.WfpOnly)
                     {
                         DefenderButton.IsEnabled = true;
 
