@@ -8,7 +8,7 @@ namespace PELRETEC.Controls
     /// <summary>
     /// Values are explicit so stored or cast integers keep mapping to the same levels.
     /// </summary>
-    public enum CollectionSelect : int
+    public enum AutomationList : int
     {
         Base = 0,
         Advanced = 1,

@@ -45,6 +45,7 @@ namespace PELRETEC.Controls
                         _excludeOsList.Add(WinVersionEnum.Win8);
                         _excludeOsList.Add(WinVersionEnum.Win81);
                         _excludeOsList.Add(WinVersionEnum.Win10);
+                        _excludeOsList.Add(WinVersionEnum.Win10_1809);
                         break;
                     case WinVersionEnum.Win10:
                         _excludeOsList.Add(WinVersionEnum.Vista);
@@ -90,28 +91,28 @@ namespace PELRETEC.Controls
                     return;
                 }
 
-                if (_switchType == SwitchTypeEnum.Group)
+                if (_switchType == SwitchTypeEnum.Gp)
                 {
                     bool exists;
-                    object value,
+                    object value = null,
                         gp_value2 = null;
 
                     if (MainWindow.Helper.reg4gp)
                     {
                         exists = MainWindow.Helper.Reg.RegistryCheck(_switchParameters.Section, _switchParameters.Path,
-                            _switchParameters.Name, out value);
+                            _switchParameters.Name, ref value);
                         // When Name2 is set, exists reflects only the second lookup, so a missing
                         // second value makes the pair read as absent even if the first exists.
                         if (!string.IsNullOrEmpty(_switchParameters.Name2))
                             exists = MainWindow.Helper.Reg.RegistryCheck(_switchParameters.Section,
-                                _switchParameters.Path, _switchParameters.Name2, out gp_value2);
+                                _switchParameters.Path, _switchParameters.Name2, ref gp_value2);
                     }
                     else
                     {
-                        exists = MainWindow.Helper.Gpo.GPcheck(_switchParameters.Section, _switchParameters.Path, _switchParameters.Name, out value);
+                        exists = MainWindow.Helper.Gpo.GPcheck(_switchParameters.Section, _switchParameters.Path, _switchParameters.Name, ref value);
                         if (!string.IsNullOrEmpty(_switchParameters.Name2))
                             exists = MainWindow.Helper.Gpo.GPcheck(_switchParameters.Section,
-                                _switchParameters.Path, _switchParameters.Name2, out gp_value2);
+                                _switchParameters.Path, _switchParameters.Name2, ref gp_value2);
                     }
 
                     // Only int (DWORD) values count as a policy in effect; any other type is
@@ -412,9 +413,9 @@ namespace PELRETEC.Controls
                 }
                 else if (_switchType == SwitchTypeEnum.Registry)
                 {
-                    object regValue;
+                    object regValue = null;
                     if (MainWindow.Helper.Reg.RegistryCheck(_switchParameters.Section, _switchParameters.Path,
-                        _switchParameters.Name, out regValue))
+                        _switchParameters.Name, ref regValue))
                     {
                         _switchRef.SwitchButton.IsEnabled = true;
                         try
@@ -518,12 +519,12 @@ namespace PELRETEC.Controls
                 MainWindow.PrivacyGrid.Notification_Base();
                 MainWindow.PrivacyGrid.Notification_Advanced();
 
-                // Hit testing is turned off here and not restored in this method.
+                // Hit testing is turned off while the change runs, so a click meanwhile is ignored.
                 _switchRef.SwitchButton.IsHitTestVisible = false;
 
                 if (_switchRef.SwitchButton.IsChecked == true)
                 {
-                    if (_switchType == SwitchTypeEnum.Group)
+                    if (_switchType == SwitchTypeEnum.Gp)
                     {
                         // Turning on a three-state policy removes the policy, which restores the
                         // default; the options are locked with Basic shown as the default.
@@ -654,7 +655,7 @@ namespace PELRETEC.Controls
                 }
                 else
                 {
-                    if (_switchType == SwitchTypeEnum.Group)
+                    if (_switchType == SwitchTypeEnum.Gp)
                     {
                         byte num;
                         // Turning off a three-state policy writes ValueOff2 (Basic) to every value
@@ -791,6 +792,10 @@ namespace PELRETEC.Controls
             catch (Exception e)
             {
                 MainWindow.Helper.ExceptionDialog(e, "Failed to switch " + _switchRef.Id, ExceptionType.Warning, false, false);
+            }
+            finally
+            {
+                _switchRef.SwitchButton.IsHitTestVisible = true;
             }
         }
 

@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using PELRETEC.Controls;
 
 namespace PELRETEC.Helpers
 {
@@ -81,8 +82,6 @@ namespace PELRETEC.Helpers
                     // Section or ValueKind names leave the struct default.
                     SwitchParameters parameters = default(SwitchParameters);
                     var type = xElement.XPathSelectElement("Type")?.Value;
-                    // Entries with an unknown non-empty Type are still added, with Params left at
-                    // defaults.
                     if (string.IsNullOrEmpty(type)) continue;
                     if (type.Equals("Gp"))
                     {
@@ -197,6 +196,7 @@ namespace PELRETEC.Helpers
                                 break;
                         }
                     }
+                    else continue;
 
                     customSwitch.Params = parameters;
                     CustomSwitches.Add(customSwitch);
