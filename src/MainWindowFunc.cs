@@ -138,7 +138,7 @@ namespace PELRETEC
             var ruleIds = new List<string> { "bTelemetry", "bExtra", "bUpdate" };
             var ids = list.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
             switches = ids.Where(switchIds.Contains).ToList();
-            rules = ids.Where(ruleIds.Contains).Select(ruleIds.IndexOf).ToList();
+            rules = ids.Where(ruleIds.Contains).Select(id => ruleIds.IndexOf(id)).ToList();
         }
 
         /// <summary>

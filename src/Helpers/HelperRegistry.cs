@@ -73,7 +73,7 @@ namespace PELRETEC.Helpers
                     case -2146233078:
                         // In this case key keeps the hive root, so the method returns the hive
                         // rather than the subkey.
-                        MessageBox.Show("Requested registry access is not allowed. Grant access to \"" + key?.Name + "/" + path + "\" manually.", "Warnging", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        Warn("Requested registry access is not allowed. Grant access to \"" + key?.Name + "/" + path + "\" manually.");
                         break;
                     default:
                         Console.WriteLine(e);
@@ -84,6 +84,11 @@ namespace PELRETEC.Helpers
 
             return key;
         }
+
+        /// <summary>
+        /// Kept apart, so the registry code also runs where WPF can't be loaded (the tests).
+        /// </summary>
+        private static void Warn(string text) => MessageBox.Show(text, "Warnging", MessageBoxButton.OK, MessageBoxImage.Warning);
 
         public RegistryKey RegistryOpenSubKey(SectionEnum section, string path)
         {
