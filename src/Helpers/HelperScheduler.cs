@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml.Linq;
 
 namespace PELRETEC.Helpers
@@ -54,7 +55,7 @@ namespace PELRETEC.Helpers
             try
             {
                 XNamespace ns = "http://schemas.microsoft.com/windows/2004/02/mit/task";
-                enabled = XDocument.Load(TaskFile(task)).Root?.Element(ns + "Settings")?.Element(ns + "Enabled")?.Value != "false";
+                enabled = XDocument.Parse(File.ReadAllText(TaskFile(task))).Root?.Element(ns + "Settings")?.Element(ns + "Enabled")?.Value != "false";
                 return true;
             }
             catch
