@@ -61,7 +61,7 @@ namespace PELRETEC.Panels
             try
             {
                 //Without the Windows firewall service the defender object can be null
-                if (_defender.FireWallServiceExist && !MainWindow.Helper.WfpOnly) 
+                if (_defender?.FireWallServiceExist == true && !MainWindow.Helper.WfpOnly) 
                 {
                     //Defender can be present but set to wfp only by registry
                     DefenderButton.IsEnabled = true;
@@ -406,7 +406,7 @@ namespace PELRETEC.Panels
         public void Defender_Click()
         {
             // This is a re-entrancy guard: the switch is made non-hit-testable while it works, and
-            // Setup turns hit testing back on afterwards.
+            // hit testing is turned back on when it is done.
             if (!DefenderButton.IsHitTestVisible || !DefenderButton.IsEnabled)
                 return;
 
@@ -479,6 +479,8 @@ namespace PELRETEC.Panels
                 if (WfpButton.IsChecked == true)
                     SetupRuleButtons();
             }
+
+            DefenderButton.IsHitTestVisible = true;
         }
 
         public void Wfp_Click()
@@ -514,7 +516,7 @@ namespace PELRETEC.Panels
                 else
                 {
                     //Tru wfp with the firewall running without windows firewall service!
-                    if (_defender.FireWallServiceExist && !MainWindow.Helper.WfpOnly)
+                    if (_defender?.FireWallServiceExist == true && !MainWindow.Helper.WfpOnly)
                     {
                         DefenderButton.IsEnabled = true;
 
@@ -543,6 +545,8 @@ namespace PELRETEC.Panels
                 if (DefenderButton.IsChecked == true) //We are either running with only the firewall or combined
                     SetupRuleButtons();
             }
+
+            WfpButton.IsHitTestVisible = true;
         }
 
         /// <summary>
