@@ -12,6 +12,7 @@ namespace PELRETEC.Tests
     /// The Privacy tab's helpers that run without WPF. Both file tests read relative to the
     /// working folder, so they run in a temporary one.
     /// </summary>
+    [Collection("WorkingFolder")]
     public class PrivacyTests
     {
         private static void InTempFolder(Action action)
@@ -69,10 +70,41 @@ namespace PELRETEC.Tests
         }
 
         [Fact]
-        public void GpoInitThrowsWithoutALocalGroupPolicyObject()
+        public void RegistryCreatesChecksAndDeletesValuesOfEachKind()
         {
-            // The Privacy tab falls back to the registry (-reg4gp) on this throw.
-            Assert.ThrowsAny<Exception>(() => new HelperGpo().Init());
+            var reg = new HelperRegistry();
+            var path = @"Software\PELRETEC.Tests\" + Guid.NewGuid();
+            object value = null;
+
+            Assert.False(reg.RegistryCheck(SectionEnum.User, path, "Start", ref value));
+
+            reg.RegistryCreate(SectionEnum.User, path, "Start", 4, RegistryValueKind.DWord);
+            reg.RegistryCreate(SectionEnum.User, path, "Text", "off", RegistryValueKind.String);
+            reg.RegistryCreate(SectionEnum.User, path, "Bytes", new byte[] { 1, 2 }, RegistryValueKind.Binary);
+            Assert.True(reg.RegistryCheck(SectionEnum.User, path, "Start", ref value));
+            Assert.Equal(4, value);
+            Assert.True(reg.RegistryCheck(SectionEnum.User, path, "Text", ref value));
+            Assert.Equal("off", value);
+            Assert.True(reg.RegistryCheck(SectionEnum.User, path, "Bytes", ref value));
+            Assert.Equal(new byte[] { 1, 2 }, value);
+
+            reg.RegistryDelete(SectionEnum.User, path, "Start");
+            reg.RegistryDelete(SectionEnum.User, path, "Start");
+            value = null;
+            Assert.False(reg.RegistryCheck(SectionEnum.User, path, "Start", ref value));
+            Assert.Null(value);
+        }
+
+        [Fact]
+        public void RegistryDwordReadsAlsoFromAHexString()
+        {
+            var path = @"Software\PELRETEC.Tests\" + Guid.NewGuid();
+            new HelperRegistry().RegistryCreate(SectionEnum.User, path, "Frequency", "0000000a", RegistryValueKind.String);
+            var value = 0;
+
+            Assert.True(new Helper().RegistryCheck("HCU", path, "Frequency", ref value));
+            Assert.Equal(10, value);
+            Assert.False(new Helper().RegistryCheck("HLM", path, "Frequency", ref value));
         }
     }
 }
