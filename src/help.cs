@@ -386,7 +386,7 @@ namespace PELRETEC
                 {
                     // Whole-element match, so "-privacyAll" does not trigger this. If "-privacy"
                     // is the last argument, indexing past the end throws, and the catch below also
-                    // skips the "-revert" and "-proxy" checks. Flags parsed earlier stay set.
+                    // skips the checks after it. Flags parsed earlier stay set.
                     privacylist = StartArgs[StartArgs.IndexOf(@"-privacy") + 1];
                 }
 
