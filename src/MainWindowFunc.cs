@@ -84,7 +84,7 @@ namespace PELRETEC
             }
 
             var privacy = MainWindow.PrivacyGrid;
-            var switchIds = privacy.PrivacyFunc.RecommendedAutomationList.Concat(privacy.PrivacyFunc.AdvancedAutomationList).Select(s => s.Id);
+            var switchIds = Switches.Select(s => s.Id);
             if (helper.bDefault)
             {
                 privacy.AdvancedPrivacyCb.IsChecked = true;
@@ -156,11 +156,16 @@ namespace PELRETEC
         }
 
         /// <summary>
+        /// The switches that -privacy and -revert name, as README.txt lists them.
+        /// </summary>
+        private static IEnumerable<PelretecSwitch> Switches => MainWindow.PrivacyGrid.PrivacyFunc.RecommendedAutomationList.Concat(MainWindow.PrivacyGrid.PrivacyFunc.AdvancedAutomationList);
+
+        /// <summary>
         /// Sets the listed switches on (revert) or off (privacy) as a click would.
         /// </summary>
         private static void SwitchSwitches(List<string> ids, bool on)
         {
-            foreach (var pelretecSwitch in MainWindow.PrivacyGrid.PrivacyFunc.RecommendedAutomationList.Concat(MainWindow.PrivacyGrid.PrivacyFunc.AdvancedAutomationList))
+            foreach (var pelretecSwitch in Switches)
             {
                 if (!ids.Contains(pelretecSwitch.Id) || !pelretecSwitch.SwitchButton.IsEnabled || pelretecSwitch.SwitchButton.IsChecked == on) continue;
                 pelretecSwitch.SwitchButton.IsChecked = on;
@@ -190,8 +195,7 @@ namespace PELRETEC
         /// </summary>
         private static void SaveState()
         {
-            var privacyFunc = MainWindow.PrivacyGrid.PrivacyFunc;
-            var switches = privacyFunc.RecommendedAutomationList.Concat(privacyFunc.AdvancedAutomationList).Where(s => s.SwitchButton.IsEnabled).ToList();
+            var switches = Switches.Where(s => s.SwitchButton.IsEnabled).ToList();
             var privacyIds = switches.Where(s => s.SwitchButton.IsChecked != true).Select(s => s.Id).ToList();
             var revertIds = switches.Where(s => s.SwitchButton.IsChecked == true).Select(s => s.Id).ToList();
 
