@@ -528,7 +528,7 @@ namespace PELRETEC.Controls
                     {
                         // Turning on a three-state policy removes the policy, which restores the
                         // default; the options are locked with Basic shown as the default.
-                        if (_switchRef.GP9_Basic.IsVisible || _switchRef.GP9_Security.IsVisible)
+                        if (_switchRef.GP9_Basic.Visibility == System.Windows.Visibility.Visible || _switchRef.GP9_Security.Visibility == System.Windows.Visibility.Visible)
                         {
                             _switchRef.GP9_Basic.IsEnabled = false;
                             _switchRef.GP9_Security.IsEnabled = false;
@@ -660,7 +660,7 @@ namespace PELRETEC.Controls
                         byte num;
                         // Turning off a three-state policy writes ValueOff2 (Basic) to every value
                         // name; Security is chosen separately through Security_Click.
-                        if (_switchRef.GP9_Basic.IsVisible || _switchRef.GP9_Security.IsVisible)
+                        if (_switchRef.GP9_Basic.Visibility == System.Windows.Visibility.Visible || _switchRef.GP9_Security.Visibility == System.Windows.Visibility.Visible)
                         {
                             _switchRef.GP9_Security.IsEnabled = true;
                             _switchRef.GP9_Basic.IsChecked = true;

@@ -174,7 +174,8 @@ namespace PELRETEC.Panels
                 foreach (var w in StackPanel1.Children)
                 {
                     double hh = 0;
-                    // Only visible WrapPanel children add to the height given to the buttons list.
+                    // Only visible WrapPanel children add to the height given to the buttons list;
+                    // with none, the list keeps the height of its content.
                     if (w.ToString().Contains("System.Windows.Controls.WrapPanel"))
                     {
                         if (w is WrapPanel { Visibility: not Visibility.Collapsed } wrap)
@@ -182,7 +183,8 @@ namespace PELRETEC.Panels
                             hh += wrap.Height;
                         }
                     }
-                    GridButtonsList.Height = hh;
+                    if (hh > 0)
+                        GridButtonsList.Height = hh;
                 }
             }
             catch (Exception ex)
