@@ -147,8 +147,8 @@ namespace PELRETEC
         public static void InstallPath(HelperRegistry reg, SectionEnum section, string folder)
         {
             var key = section == SectionEnum.User ? "Environment" : @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
-            object path = "";
-            reg.RegistryCheck(section, key, "Path", ref path);
+            // Read unexpanded, so %variables% in PATH are written back as they were.
+            var path = reg.RegistryOpenSubKey(section, key)?.GetValue("Path", "", RegistryValueOptions.DoNotExpandEnvironmentNames) ?? "";
             var folders = ((string)path).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (folders.Contains(folder)) return;
             folders.Add(folder);

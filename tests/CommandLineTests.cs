@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Microsoft.Win32;
 using PELRETEC.Helpers;
 using Xunit;
 
@@ -17,19 +18,28 @@ namespace PELRETEC.Tests
         }
 
         [Fact]
-        public void InstallAddsTheFolderToTheUserPathOnce()
+        public void InstallAddsTheFolderToTheUserPathOnceAndKeepsItsVariables()
         {
-            var reg = new HelperRegistry();
             var folder = @"C:\Tools\" + Guid.NewGuid();
-            object before = "";
-            reg.RegistryCheck(SectionEnum.User, "Environment", "Path", ref before);
+            using var environment = Registry.CurrentUser.CreateSubKey("Environment");
+            var before = environment.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            var kind = before == null ? RegistryValueKind.ExpandString : environment.GetValueKind("Path");
+            try
+            {
+                environment.SetValue("Path", @"%USERPROFILE%\bin", RegistryValueKind.ExpandString);
 
-            MainWindowFunc.InstallPath(reg, SectionEnum.User, folder);
-            MainWindowFunc.InstallPath(reg, SectionEnum.User, folder);
+                MainWindowFunc.InstallPath(new HelperRegistry(), SectionEnum.User, folder);
+                MainWindowFunc.InstallPath(new HelperRegistry(), SectionEnum.User, folder);
 
-            object after = null;
-            Assert.True(reg.RegistryCheck(SectionEnum.User, "Environment", "Path", ref after));
-            Assert.Equal((string)before == "" ? folder : before + ";" + folder, after);
+                Assert.Equal(@"%USERPROFILE%\bin;" + folder, environment.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            }
+            finally
+            {
+                if (before == null)
+                    environment.DeleteValue("Path", false);
+                else
+                    environment.SetValue("Path", before, kind);
+            }
         }
     }
 }
