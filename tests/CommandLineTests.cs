@@ -20,6 +20,7 @@ namespace PELRETEC.Tests
         [Fact]
         public void InstallAddsTheFolderToTheUserPathOnceAndKeepsItsVariables()
         {
+            var reg = new HelperRegistry();
             var folder = @"C:\Tools\" + Guid.NewGuid();
             using var environment = Registry.CurrentUser.CreateSubKey("Environment");
             var before = environment.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
@@ -28,8 +29,8 @@ namespace PELRETEC.Tests
             {
                 environment.SetValue("Path", @"%USERPROFILE%\bin", RegistryValueKind.ExpandString);
 
-                MainWindowFunc.InstallPath(new HelperRegistry(), SectionEnum.User, folder);
-                MainWindowFunc.InstallPath(new HelperRegistry(), SectionEnum.User, folder);
+                MainWindowFunc.InstallPath(reg, SectionEnum.User, folder);
+                MainWindowFunc.InstallPath(reg, SectionEnum.User, folder);
 
                 Assert.Equal(@"%USERPROFILE%\bin;" + folder, environment.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
             }
