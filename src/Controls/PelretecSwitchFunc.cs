@@ -859,9 +859,9 @@ namespace PELRETEC.Controls
                     try
                     {
                         sc.Start();
-                        // WaitForStatus has no timeout here, so this blocks until the service
-                        // reaches Running.
-                        sc.WaitForStatus(ServiceControllerStatus.Running);
+                        // The wait is bounded, so a service that never reaches Running does not
+                        // hang the window.
+                        sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                     }
                     catch (Exception e)
                     {
@@ -894,7 +894,7 @@ namespace PELRETEC.Controls
                 try
                 {
                     sc.Stop();
-                    sc.WaitForStatus(ServiceControllerStatus.Stopped);
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                 }
                 catch (Exception e)
                 {

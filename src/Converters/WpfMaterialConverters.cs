@@ -95,13 +95,11 @@ namespace PELRETEC.Converters {
 
         public object Convert( object value, Type targetType, object parameter, System.Globalization.CultureInfo culture ) {
             if ( value is Thickness ) {
-                // A ThicknessSideType parameter overwrites this property. The choice then sticks
-                // for later calls on the same instance, even calls made without a parameter.
-                if ( parameter is ThicknessSideType )
-                    TakeThicknessSide = (ThicknessSideType)parameter;
+                // A ThicknessSideType parameter wins over this property for this call only.
+                var side = parameter is ThicknessSideType ? (ThicknessSideType)parameter : TakeThicknessSide;
 
                 var thickness = (Thickness)value;
-                switch ( TakeThicknessSide ) {
+                switch ( side ) {
                     case ThicknessSideType.Left:
                         return thickness.Left;
                     case ThicknessSideType.Top:

@@ -1445,7 +1445,8 @@ namespace PELRETEC.Firewalls
                 var elements = root.XPathSelectElement("//TelemetryList")?.Elements();
                 // A missing or empty array keeps the built-in list, so a download can never blank
                 // a list by sending []. A non-empty array replaces the whole list, even when none
-                // of its entries parse. For example, ["bad","x"] leaves TelemetryList empty.
+                // of its entries parse as an address or an "a-b" range. For example, ["bad","x"]
+                // leaves TelemetryList empty.
                 if (elements != null && elements.Count() != 0)
                 {
                     // Clearing before adding makes the result exactly the valid downloaded
@@ -1453,7 +1454,7 @@ namespace PELRETEC.Firewalls
                     TelemetryList.Clear();
                     foreach (var element in elements)
                     {
-                        if (IPAddress.TryParse(element.Value, out _))
+                        if (IsAddressOrRange(element.Value))
                         {
                             // The original text is stored, not the parsed address, so "10.1" stays
                             // "10.1". Order is kept and duplicates are not removed.
@@ -1462,30 +1463,30 @@ namespace PELRETEC.Firewalls
                     }
                 }
                 // Same rules as TelemetryList. A missing, non-array or empty ExtraList keeps the
-                // built-in entries, including their ranges. A non-empty one replaces them with its
-                // parseable single addresses only.
+                // built-in entries. A non-empty one replaces them with its entries that parse as
+                // addresses or ranges.
                 elements = root.XPathSelectElement("//ExtraList")?.Elements();
                 if (elements != null && elements.Count() != 0)
                 {
                     ExtraList.Clear();
                     foreach (var element in elements)
                     {
-                        if (IPAddress.TryParse(element.Value, out _))
+                        if (IsAddressOrRange(element.Value))
                         {
                             ExtraList.Add(element.Value);
                         }
                     }
                 }
                 // Same rules again. An empty or absent UpdateList keeps the built-in list.
-                // Otherwise the list becomes only the entries that parse as addresses, which can
-                // leave it empty.
+                // Otherwise the list becomes only the entries that parse as addresses or ranges,
+                // which can leave it empty.
                 elements = root.XPathSelectElement("//UpdateList")?.Elements();
                 if (elements != null && elements.Count() != 0)
                 {
                     UpdateList.Clear();
                     foreach (var element in elements)
                     {
-                        if (IPAddress.TryParse(element.Value, out _))
+                        if (IsAddressOrRange(element.Value))
                         {
                             UpdateList.Add(element.Value);
                         }
@@ -1495,6 +1496,15 @@ namespace PELRETEC.Firewalls
             catch
             {
             }
+        }
+
+        /// <summary>
+        /// A single address, or a range "a-b" of two addresses as the built-in lists hold.
+        /// </summary>
+        private static bool IsAddressOrRange(string entry)
+        {
+            var ends = entry.Split('-');
+            return ends.Length <= 2 && ends.All(end => IPAddress.TryParse(end, out _));
         }
     }
 }

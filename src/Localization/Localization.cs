@@ -428,14 +428,12 @@ namespace PELRETEC.Localization
                 // contain JSON for loading to succeed.
                 StreamReader sr = new StreamReader(realPath);
                 string line = sr.ReadToEnd();
+                sr.Close();
                 // The reader turns JSON objects into elements named after their keys. That is why
                 // GetLocale can find cultures and texts by XPath element names.
                 XmlDictionaryReader reader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(line), new XmlDictionaryReaderQuotas());
                 _publicRoot = XElement.Load(reader);
                 FileExist = true;
-                // If parsing throws, the catch skips this line and the reader is left open until
-                // it is collected.
-                sr.Close();
             }
             catch
             {
@@ -456,15 +454,15 @@ namespace PELRETEC.Localization
 
             try
             {
-                // Getting localization
-                var localeRootElement = _publicRoot.XPathSelectElement("//" + cultureString);
+                // Getting localization; the private texts are embedded, so they need no file
+                var localeRootElement = (isPrivate ? _privateRoot : _publicRoot).XPathSelectElement("//" + cultureString);
                 // An element that exists but is empty counts as missing, so a culture listed with
                 // no content falls through to the two-letter form instead of yielding no texts.
                 if (localeRootElement == null || localeRootElement.IsEmpty)
                 {
                     // Trim to the first 2 characters
                     string culture2Chars = cultureString.Split('-').First();
-                    localeRootElement = _publicRoot.XPathSelectElement("//" + culture2Chars);
+                    localeRootElement = (isPrivate ? _privateRoot : _publicRoot).XPathSelectElement("//" + culture2Chars);
 
                     // If we're having any matches with first 2 chars, we're setting it as the new selector
                     if (localeRootElement != null && !localeRootElement.IsEmpty)
@@ -511,19 +509,21 @@ namespace PELRETEC.Localization
                     if (isPrivate) PrivateLocalizationElementsMap[key] = value;
                     else
                     {
-                        // Optimizing
+                        // Optimizing: in English only the texts with no built-in default are
+                        // taken from the file (services and task scheduler when forced, else
+                        // the help texts)
                         if (cultureString == "en-US")
                         {
                             if (MainWindow.Helper.LocaleForced)
                             {
-                                if (key.StartsWith("Serv") || key.StartsWith("Scheduler"))
+                                if (LocalizationElementsMap[key] == "")
                                     LocalizationElementsMap[key] = value;
                             }
-                            else if (key.StartsWith("Scheduler") && key.Contains("help"))
+                            else if (LocalizationElementsMap[key] == "" && key.Contains("help"))
                                 LocalizationElementsMap[key] = value;
                         }
 
-                        // We're just overriding any value except Services and Task Scheduler
+                        // Any other culture overrides every value
                         else LocalizationElementsMap[key] = value;
                     };
                 }
@@ -531,8 +531,8 @@ namespace PELRETEC.Localization
         }
 
         /// <summary>
-        /// Drops both XML trees. After this call, GetLocale finds no texts: public lookups return
-        /// early, and private lookups are caught per key and leave the defaults unchanged.
+        /// Drops both XML trees. After this call, GetLocale finds no texts: both lookups return
+        /// early and leave the defaults unchanged.
         /// </summary>
         public void CleanUp()
         {

@@ -420,14 +420,15 @@ namespace PELRETEC.Panels
             var i = AppxListbox.SelectedItems[0] as AppxItem;
 
             _waiter = true;
-            // This blocks the UI thread until the wrapper task returns.
-            // PackageManager.RemovePackageAsync is started but not awaited, so the app may still
-            // be installed when its item is removed from the list.
-            RemovePackageAsync(i?.FullName).Wait();
+            // This blocks the UI thread until the removal has finished. An app that was not
+            // removed stays in the list, unselected, so the next step takes the next app.
+            var removed = RemovePackageAsync(i?.FullName).Result;
             _waiter = false;
 
-            if (i != null)
+            if (i != null && removed)
                 AppxListbox.Items.Remove(i);
+            else if (i != null)
+                AppxListbox.SelectedItems.Remove(i);
 
             MainWindow.ProgressGrid.Status(e.ProgressPercentage, _appCount);
         }
@@ -440,12 +441,12 @@ namespace PELRETEC.Panels
         #region Helpers
         public Task<bool> RemovePackageAsync(string packageFamilyName)
         {
-            return Task.Factory.StartNew(() =>
+            return Task.Run(async () =>
             {
                 try
                 {
                     var packageManager = new PackageManager();
-                    packageManager.RemovePackageAsync(packageFamilyName);
+                    await packageManager.RemovePackageAsync(packageFamilyName);
                     return true;
                 }
                 catch

@@ -928,12 +928,9 @@ namespace PELRETEC.Panels
                         path = MainWindow.Helper.DumpRulesPath + @"\";
                     // FileMode.Create overwrites an earlier dump, and any write error is ignored
                     // so that the copy still returns the text.
-                    FileStream filestream = new FileStream(path + "rules.txt", FileMode.Create, FileAccess.Write);
-
-                    StreamWriter streamwriter = new StreamWriter(filestream);
-                    streamwriter.Write(text);
-                    streamwriter.Close();
-                    filestream.Close();
+                    using (FileStream filestream = new FileStream(path + "rules.txt", FileMode.Create, FileAccess.Write))
+                    using (StreamWriter streamwriter = new StreamWriter(filestream))
+                        streamwriter.Write(text);
                 }
                 catch
                 {

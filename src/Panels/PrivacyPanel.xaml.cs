@@ -171,9 +171,9 @@ namespace PELRETEC.Panels
                     AdvancedServicesExpander.Visibility = Visibility.Collapsed;
                 }
 
+                double hh = 0;
                 foreach (var w in StackPanel1.Children)
                 {
-                    double hh = 0;
                     // Only visible WrapPanel children add to the height given to the buttons list;
                     // with none, the list keeps the height of its content.
                     if (w.ToString().Contains("System.Windows.Controls.WrapPanel"))
@@ -183,9 +183,9 @@ namespace PELRETEC.Panels
                             hh += wrap.Height;
                         }
                     }
-                    if (hh > 0)
-                        GridButtonsList.Height = hh;
                 }
+                if (hh > 0)
+                    GridButtonsList.Height = hh;
             }
             catch (Exception ex)
             {
