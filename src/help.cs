@@ -542,9 +542,11 @@ namespace PELRETEC
                     value = Convert.ToInt32(hexRegistryEntry, 16);
                 }
 
+                rKey.Close();
                 return true;
             }
 
+            rKey?.Close();
             return false;
         }
         public bool RegistryCheck(string config, string path, string name, ref string value) // e.g. "HLM", "ProductName"
@@ -576,9 +578,11 @@ namespace PELRETEC
                 // A non-string value such as a DWORD throws InvalidCastException to the caller.
                 value = (string)rKey.GetValue(name);
 
+                rKey.Close();
                 return true;
             }
 
+            rKey?.Close();
             return false;
         }
         public string WindowsVersion(string Parameter)
@@ -608,8 +612,8 @@ namespace PELRETEC
                 // Writing under HKLM needs elevation.
                 if (!RegistryCheck("HLM", @"Software\Microsoft\Windows NT\CurrentVersion\SystemRestore", "SystemRestorePointCreationFrequency", ref regValue))
                 {
-                    RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\SystemRestore", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    subKey.SetValue("SystemRestorePointCreationFrequency", 0, RegistryValueKind.DWord);
+                    using RegistryKey subKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\SystemRestore", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    subKey?.SetValue("SystemRestorePointCreationFrequency", 0, RegistryValueKind.DWord);
                 }
             }
 

@@ -22,20 +22,28 @@ namespace PELRETEC.Tests
         {
             var reg = new HelperRegistry();
             var folder = @"C:\Tools\" + Guid.NewGuid();
-            using var environment = Registry.CurrentUser.CreateSubKey("Environment");
-            var before = environment.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
-            var kind = before == null ? RegistryValueKind.ExpandString : environment.GetValueKind("Path");
+            // Opened anew for each use: under Mono, the program closing its own handle to the
+            // key also ends one held open here.
+            RegistryKey EnvironmentKey() => Registry.CurrentUser.CreateSubKey("Environment");
+            object before;
+            RegistryValueKind kind;
+            using (var environment = EnvironmentKey())
+            {
+                before = environment.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                kind = before == null ? RegistryValueKind.ExpandString : environment.GetValueKind("Path");
+                environment.SetValue("Path", @"%USERPROFILE%\bin", RegistryValueKind.ExpandString);
+            }
             try
             {
-                environment.SetValue("Path", @"%USERPROFILE%\bin", RegistryValueKind.ExpandString);
-
                 MainWindowFunc.InstallPath(reg, SectionEnum.User, folder);
                 MainWindowFunc.InstallPath(reg, SectionEnum.User, folder);
 
+                using var environment = EnvironmentKey();
                 Assert.Equal(@"%USERPROFILE%\bin;" + folder, environment.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
             }
             finally
             {
+                using var environment = EnvironmentKey();
                 if (before == null)
                     environment.DeleteValue("Path", false);
                 else

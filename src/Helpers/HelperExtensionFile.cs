@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Win32;
 using System.IO;
 using System.Runtime.Serialization.Json;
@@ -52,11 +53,11 @@ namespace PELRETEC.Helpers
 
                 var strRdr = new StreamReader(privacyExtensionFile);
                 var json = strRdr.ReadToEnd();
+                strRdr.Close();
                 XmlDictionaryReader reader =
                     JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json),
                         new XmlDictionaryReaderQuotas());
                 var root = XElement.Load(reader);
-                strRdr.Close();
 
                 //
                 // Switches
@@ -222,9 +223,8 @@ namespace PELRETEC.Helpers
                         Header = el.XPathSelectElement("Header")?.Value,
                         Switches = new List<string>()
                     };
-                    // A collection without a Switches element gives null here, and the foreach
-                    // throws, ending the parse.
-                    var collectionElements = el.XPathSelectElement("Switches")?.Elements();
+                    // A collection without a Switches element gets no switches.
+                    var collectionElements = el.XPathSelectElement("Switches")?.Elements() ?? Enumerable.Empty<XElement>();
                     foreach (var collElement in collectionElements)
                     {
                         collection.Switches.Add(collElement.Value);

@@ -36,7 +36,8 @@ namespace PELRETEC.Helpers
                 default:
                     return false;
             }
-            var key = this._gpo.GetRootRegistryKey(section2).OpenSubKey(path);
+            using var root = this._gpo.GetRootRegistryKey(section2);
+            using var key = root.OpenSubKey(path);
             try
             {
                 var property = key?.GetValue(name);
@@ -76,7 +77,7 @@ namespace PELRETEC.Helpers
             }
             using (var root = _gpo.GetRootRegistryKey(section2))
             {
-                var key = root.CreateSubKey(path);
+                using var key = root.CreateSubKey(path);
                 try
                 {
                     key?.SetValue(name, value, RegistryValueKind.DWord);
@@ -113,7 +114,7 @@ namespace PELRETEC.Helpers
             {
                 using (var root = _gpo.GetRootRegistryKey(section2))
                 {
-                    var key = root.OpenSubKey(path, true);
+                    using var key = root.OpenSubKey(path, true);
                     try
                     {
                         key?.DeleteValue(name);

@@ -16,9 +16,8 @@ namespace PELRETEC.Helpers
         /// </summary>
         public void MakeFile()
         {
-            // The writer is closed only on the success path, so an exception while writing leaves
-            // the file handle open until collection.
-            StreamWriter reader = new StreamWriter("README.txt");
+            // The writer is also disposed when an exception ends the writing.
+            using StreamWriter reader = new StreamWriter("README.txt");
             // Lines end in two spaces before CRLF so the same text also renders as separate lines
             // when read as Markdown.
             reader.Write("PELRETEC " + MainWindow.Helper.PELRETEC_Version + "\r\n\r\n");

@@ -71,9 +71,9 @@ namespace PELRETEC.Helpers
                         break;
                     // If "Requested registry access is not allowed".
                     case -2146233078:
-                        // In this case key keeps the hive root, so the method returns the hive
-                        // rather than the subkey.
+                        // No key is returned, so callers do not act on the hive root instead.
                         Warn("Requested registry access is not allowed. Grant access to \"" + key?.Name + "/" + path + "\" manually.");
+                        key = null;
                         break;
                     default:
                         Console.WriteLine(e);
@@ -100,7 +100,7 @@ namespace PELRETEC.Helpers
 
         public bool RegistryCheck(SectionEnum section, string path, string name, ref object value)
         {
-            var key = RegistryOpenSubKey(section, path);
+            using var key = RegistryOpenSubKey(section, path);
             // A missing key, missing value or null hive all return false and leave value
             // unchanged.
             if (key?.GetValue(name) == null)
@@ -135,13 +135,15 @@ namespace PELRETEC.Helpers
             {
                 // ignored
             }
+            key?.Close();
         }
 
         public void RegistryDelete(SectionEnum section, string path, string name)
         {
             RegistryKey key = RegistryKeySection(section);
-            // Create is used so a missing path does not return null; as a side effect, deleting
-            // from a path that did not exist creates it empty.
+            // A path that does not exist holds no value to delete, and is not created.
+            using (var existing = TryOpenOrCreateSubKey(RegistryAction.Open, section, key, path))
+                if (existing == null) return;
             key = TryOpenOrCreateSubKey(RegistryAction.Create, section, key, path);
 
             try
@@ -154,6 +156,7 @@ namespace PELRETEC.Helpers
             {
                 // ignored
             }
+            key?.Close();
         }
 
         private void GrantAccess(SectionEnum section, string path)
@@ -165,11 +168,11 @@ namespace PELRETEC.Helpers
                 RegistryRights.QueryValues | RegistryRights.EnumerateSubKeys | RegistryRights.Notify |
                 RegistryRights.ReadPermissions | RegistryRights.ChangePermissions);
 
-            RegistrySecurity keySecurity = new RegistrySecurity();
-            // InheritOnly means the full-control rule applies to children, not to the key itself,
-            // and the new security object replaces the key's existing access list.
+            // The full-control rule is added to the key's existing access list and covers the key
+            // itself as well as its children.
+            RegistrySecurity keySecurity = key?.GetAccessControl() ?? new RegistrySecurity();
             keySecurity.AddAccessRule(new RegistryAccessRule(securityUser, RegistryRights.FullControl,
-                InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
+                InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
             key?.SetAccessControl(keySecurity);
 
             var keySecure = regKey?.OpenSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree,
@@ -179,6 +182,8 @@ namespace PELRETEC.Helpers
             // rule was written.
             keySecurity.SetOwner(new NTAccount(securityUser));
             keySecure?.SetAccessControl(keySecurity);
+            key?.Close();
+            keySecure?.Close();
         }
     }
 }
