@@ -440,14 +440,15 @@ namespace PELRETEC
 
         public Task<bool> RemovePackageAsync(string packageFamilyName)
         {
-            return Task.Factory.StartNew(() =>
+            return Task.Run(async () =>
             {
                 var result = false;
 
                 try
                 {
                     var packageManager = new PackageManager();
-                    packageManager.RemovePackageAsync(packageFamilyName);
+                    await packageManager.RemovePackageAsync(packageFamilyName);
+                    result = true;
                 }
                 catch
                 {
@@ -562,8 +563,9 @@ namespace PELRETEC
             // The removal and the list update run in this handler because ProgressChanged is
             // raised on the thread that started the worker, which is the UI thread that owns the
             // ListBox.
-            RemovePackageAsync(item.Uid).Wait();
-            AppxListbox.Items.Remove(item);
+            // An app that was not removed stays in the list.
+            if (RemovePackageAsync(item.Uid).Result)
+                AppxListbox.Items.Remove(item);
             MainWindow.ProgressGrid.Status(e.ProgressPercentage, SelectedItems.Count);
         }
 

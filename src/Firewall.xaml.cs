@@ -312,8 +312,8 @@ namespace PELRETEC
                 INetFwPolicy2 fwPolicy2 = (INetFwPolicy2)Activator.CreateInstance(NetFwPolicy2Type);
                 // Only the public and private profiles are enabled; the domain profile is left as
                 // it is.
-                fwPolicy2[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC] = true;
-                fwPolicy2[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE] = true;
+                fwPolicy2.set_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC, true);
+                fwPolicy2.set_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE, true);
 
                 // Rules are re-read after enabling, so the buttons and the tab notification match
                 // the new firewall state.
@@ -483,21 +483,17 @@ namespace PELRETEC
             try { fwPolicy2.Rules.Add(firewall_Rule); }
             catch (Exception ex)
             { 
-                // On an access error the matching delete handler is called with
+                // On any error the matching delete handler is called with
                 // FireWall_Ublock_SwitchOnly set, so it only resets the buttons and icons without
-                // touching firewall rules. Other exceptions from Add are swallowed and the border
-                // stays disabled.
-                if (ex.GetType().Name == "UnauthorizedAccessException")
-                {
-                    FireWall_Ublock_SwitchOnly = true;
-                    if (ThisIsUser.Name == "firewall_blockspy_button") { Firewall_deleteRule_button_MouseDown(firewall_unblockspy_button, e); }
-                    else if (ThisIsUser.Name == "firewall_blockupdate_button") { Firewall_deleteRule_button_MouseDown(firewall_unblockupdate_button, e); }
-                    else if (ThisIsUser.Name == "firewall_blockapps_button") { Firewall_deleteRule_button_MouseDown(firewall_unblockapps_button, e); }
-                    // The flag is cleared right after, so later user deletes remove rules again.
-                    FireWall_Ublock_SwitchOnly = false;
+                // touching firewall rules.
+                FireWall_Ublock_SwitchOnly = true;
+                if (ThisIsUser.Name == "firewall_blockspy_button") { Firewall_deleteRule_button_MouseDown(firewall_unblockspy_button, e); }
+                else if (ThisIsUser.Name == "firewall_blockupdate_button") { Firewall_deleteRule_button_MouseDown(firewall_unblockupdate_button, e); }
+                else if (ThisIsUser.Name == "firewall_blockapps_button") { Firewall_deleteRule_button_MouseDown(firewall_unblockapps_button, e); }
+                // The flag is cleared right after, so later user deletes remove rules again.
+                FireWall_Ublock_SwitchOnly = false;
 
-                    MessageBox.Show("Unauthorized Access", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
-                }
+                MessageBox.Show(ex.GetType().Name == "UnauthorizedAccessException" ? "Unauthorized Access" : ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 

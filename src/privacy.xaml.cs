@@ -227,7 +227,7 @@ namespace PELRETEC
             try
             {
                 // Basic GPButtons //
-                GP1_Parameters = new List<string> { "GP1", "HLM", @"Software\Policies\Microsoft\Internet Explorer\SQM", "DisableCustomerImprovementProgram", "0", "1", "1", "0" };
+                GP1_Parameters = new List<string> { "GP1", "HLM", @"Software\Policies\Microsoft\Internet Explorer\SQM", "DisableCustomerImprovementProgram", "0", "0", "1", "1" };
                 List<string> Exclude = new List<string> { "Windows Vista" };
                 SetupGPButtons(GP1_Parameters, GroupPolicySection.Machine, Exclude);
 
@@ -674,10 +674,9 @@ namespace PELRETEC
             try
             {
                 // Resize Grid_buttons_list to Visible GP or Service Button //
+                double buttonsHeight = 0;
                 foreach (var element in StackPanel1.Children)
                 {
-                    double buttonsHeight = 0;
-
                     if (element.ToString().Contains("System.Windows.Controls.WrapPanel"))
                     {
                         WrapPanel panel = element as WrapPanel;
@@ -686,9 +685,8 @@ namespace PELRETEC
                             buttonsHeight += panel.Height;
                         }
                     }
-
-                    Grid_buttons_list.Height = buttonsHeight;
                 }
+                Grid_buttons_list.Height = buttonsHeight;
             }
             catch (Exception error)
             {
@@ -1191,7 +1189,7 @@ namespace PELRETEC
                             // named Uid + "_Parameters". Every GP toggle's Uid must therefore
                             // match such a field, for example "GP5" -> GP5_Parameters. Index [2]
                             // is the key path and [3] is the value name.
-                            RegistryKey rKey = Registry.LocalMachine.CreateSubKey((GetType().GetField(ToggleSwitch.Uid + "_Parameters").GetValue(this) as List<string>)[2], RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey = Registry.LocalMachine.CreateSubKey((GetType().GetField(ToggleSwitch.Uid + "_Parameters").GetValue(this) as List<string>)[2], RegistryKeyPermissionCheck.Default);
                             try
                             {
                                 rKey.DeleteValue((GetType().GetField(ToggleSwitch.Uid + "_Parameters").GetValue(this) as List<string>)[3]);
@@ -1206,7 +1204,7 @@ namespace PELRETEC
                     {
                         if (MainWindow.helper.reg4gp)
                         {
-                            RegistryKey rKey = Registry.LocalMachine.CreateSubKey((GetType().GetField(ToggleSwitch.Uid + "_Parameters").GetValue(this) as List<string>)[2], RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey = Registry.LocalMachine.CreateSubKey((GetType().GetField(ToggleSwitch.Uid + "_Parameters").GetValue(this) as List<string>)[2], RegistryKeyPermissionCheck.Default);
                             rKey.SetValue((GetType().GetField(ToggleSwitch.Uid + "_Parameters").GetValue(this) as List<string>)[3], (GetType().GetField(ToggleSwitch.Uid + "_Parameters").GetValue(this) as List<string>)[6], RegistryValueKind.DWord);
                         }
                         else
@@ -1252,7 +1250,7 @@ namespace PELRETEC
                         if (MainWindow.helper.reg4gp)
                         {
                             // Basic
-                            RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
                             try
                             {
                                 // Basic
@@ -1294,7 +1292,7 @@ namespace PELRETEC
                     {
                         if (MainWindow.helper.reg4gp)
                         {
-                            RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
                             rKey.SetValue("AllowTelemetry", 1, RegistryValueKind.DWord);
                             if (GP9_Basic.IsVisible || GP9_Security.IsVisible)
                             {
@@ -1377,7 +1375,7 @@ namespace PELRETEC
 
                 if (MainWindow.helper.reg4gp)
                 {
-                    RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
+                    using RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
                     rKey.SetValue("AllowTelemetry", 1, RegistryValueKind.DWord);
                 }
                 else
@@ -1398,7 +1396,7 @@ namespace PELRETEC
 
                 if (MainWindow.helper.reg4gp)
                 {
-                    RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
+                    using RegistryKey rKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\DataCollection", RegistryKeyPermissionCheck.Default);
                     // Security writes AllowTelemetry = 0. Basic writes 1.
                     rKey.SetValue("AllowTelemetry", 0, RegistryValueKind.DWord);
                 }
@@ -1430,10 +1428,10 @@ namespace PELRETEC
                     {
                         if (MainWindow.helper.reg4gp)
                         {
-                            RegistryKey rKey1 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey1 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
                             rKey1.SetValue("RestrictImplicitTextCollection", 0, RegistryValueKind.DWord);
 
-                            RegistryKey rKey2 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey2 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
                             rKey2.SetValue("RestrictImplicitInkCollection", 0, RegistryValueKind.DWord);
                         }
                         else
@@ -1446,10 +1444,10 @@ namespace PELRETEC
                     {
                         if (MainWindow.helper.reg4gp)
                         {
-                            RegistryKey rKey1 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey1 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
                             rKey1.SetValue("RestrictImplicitTextCollection", 1, RegistryValueKind.DWord);
 
-                            RegistryKey rKey2 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
+                            using RegistryKey rKey2 = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\InputPersonalization", RegistryKeyPermissionCheck.Default);
                             rKey2.SetValue("RestrictImplicitInkCollection", 1, RegistryValueKind.DWord);
                         }
                         else
@@ -1525,9 +1523,9 @@ namespace PELRETEC
                         if (ServiceName.Status.Equals(ServiceControllerStatus.Stopped))
                         {
                             ServiceName.Start();
-                            // WaitForStatus has no timeout here, so this call blocks the UI thread
-                            // until the service reaches Running.
-                            ServiceName.WaitForStatus(ServiceControllerStatus.Running);
+                            // The wait is bounded, so a service that never reaches Running ends
+                            // in the warning below instead of hanging the window.
+                            ServiceName.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                         }
                     }
                     else
@@ -1535,7 +1533,7 @@ namespace PELRETEC
                         if (ServiceName.Status.Equals(ServiceControllerStatus.Running))
                         {
                             ServiceName.Stop();
-                            ServiceName.WaitForStatus(ServiceControllerStatus.Stopped);
+                            ServiceName.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                         }
                         MainWindow.helper.SetServiceStartupType(ServiceName.ServiceName, "Disabled");
                     }

@@ -62,12 +62,12 @@ public partial class About
 
     private void WWW_Label_MouseDown(object sender, MouseButtonEventArgs e)
     {
-        System.Diagnostics.Process.Start("https://dashboard.example");
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://dashboard.example") { UseShellExecute = true });
     }
 
     private void FeedbackButton_Click(object? sender, RoutedEventArgs e)
     {
-        System.Diagnostics.Process.Start("https://dashboard.example/contact");
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://dashboard.example/contact") { UseShellExecute = true });
     }
 
     /// <summary>

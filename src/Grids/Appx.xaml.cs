@@ -390,17 +390,17 @@ public partial class Appx
     }
 
     /// <summary>
-    /// Returns false only when creating the manager or starting the removal throws. The value true
-    /// means the removal was started.
+    /// Returns false when the removal fails or is refused. The value true means the app was
+    /// removed.
     /// </summary>
     public Task<bool> RemovePackageAsync(string? packageFamilyName)
     {
-        return Task.Factory.StartNew(() =>
+        return Task.Run(async () =>
         {
             try
             {
                 var packageManager = new PackageManager();
-                packageManager.RemovePackageAsync(packageFamilyName!);
+                await packageManager.RemovePackageAsync(packageFamilyName!);
                 return true;
             }
             catch
@@ -505,11 +505,13 @@ public partial class Appx
     {
         // The handler always takes the first selected item. Removing it from the list moves the
         // next selected item to index 0 for the next step.
+        // An app that was not removed stays in the list, unselected.
         var app = AppxListbox.SelectedItems[0] as AppxItem;
         _waiter = true;
-        RemovePackageAsync(app?.FullName).Wait();
+        var removed = RemovePackageAsync(app?.FullName).Result;
         _waiter = false;
-        if (app != null) AppxListbox.Items.Remove(app);
+        if (app != null && removed) AppxListbox.Items.Remove(app);
+        else if (app != null) AppxListbox.SelectedItems.Remove(app);
         // The step number is i + 1, so the progress runs from 1 to _appCount.
         MainWindow.ProgressGrid.Status(e.ProgressPercentage, _appCount);
     }
@@ -541,6 +543,6 @@ public partial class Appx
 
     private void AppxRestore_button_MouseDown(object sender, MouseButtonEventArgs e)
     {
-        System.Diagnostics.Process.Start("https://dashboard.example");
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://dashboard.example") { UseShellExecute = true });
     }
 }

@@ -93,7 +93,7 @@ namespace PELRETEC.Grids
 
             try
             {
-                if (_defender.FireWallServiceExist && !MainWindow.Helper.WfpOnly)
+                if (_defender?.FireWallServiceExist == true && !MainWindow.Helper.WfpOnly)
                 {
                     DefenderButton.IsEnabled = true;
 
@@ -517,7 +517,7 @@ namespace PELRETEC.Grids
                     WfpButton.IsEnabled = false;
                     WarningPanel(false, 0);
                 }
-                else if (_defender.FireWallServiceExist && !MainWindow.Helper.WfpOnly)
+                else if (_defender?.FireWallServiceExist == true && !MainWindow.Helper.WfpOnly)
                 {
                     DefenderButton.IsEnabled = true;
                     WarningPanel(true, 0);
@@ -723,11 +723,11 @@ namespace PELRETEC.Grids
         {
             try
             {
-                // Only Space deletes from the keyboard, unlike the rule button, which also accepts
-                // Return.
+                // Space and Return act from the keyboard, as on the rule button, which hands its
+                // key event on when a create fails.
                 if (e.ToString() == "System.Windows.Input.KeyEventArgs")
                     if (e is KeyEventArgs key)
-                        if (key.Key.ToString() != "Space")
+                        if (key.Key.ToString() != "Space" && key.Key.ToString() != "Return")
                             return;
             }
             catch
@@ -915,12 +915,12 @@ namespace PELRETEC.Grids
         void FwIssuesUrlLabel_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Process.Start on a URL opens it in the default browser.
-            Process.Start("https://iplist-project.example/issues/13#issuecomment-225113272");
+            Process.Start(new ProcessStartInfo("https://iplist-project.example/issues/13#issuecomment-225113272") { UseShellExecute = true });
         }
 
         void IpListSource_button_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("https://iplist-project.example/");
+            Process.Start(new ProcessStartInfo("https://iplist-project.example/") { UseShellExecute = true });
         }
 
         /// <summary>

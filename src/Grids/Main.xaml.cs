@@ -69,7 +69,7 @@ namespace PELRETEC.Grids
         //Click to update
         private void UpdateLabel_MouseDown(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://updates.example");
+            Process.Start(new ProcessStartInfo("https://updates.example") { UseShellExecute = true });
         }
         //Restore point
         public void TileRestorePoint_Border_MouseDown(object sender, RoutedEventArgs e)
