@@ -455,14 +455,15 @@ namespace PELRETEC.Localization
             try
             {
                 // Getting localization; the private texts are embedded, so they need no file
-                var localeRootElement = (isPrivate ? _privateRoot : _publicRoot).XPathSelectElement("//" + cultureString);
+                var root = isPrivate ? _privateRoot : _publicRoot;
+                var localeRootElement = root.XPathSelectElement("//" + cultureString);
                 // An element that exists but is empty counts as missing, so a culture listed with
                 // no content falls through to the two-letter form instead of yielding no texts.
                 if (localeRootElement == null || localeRootElement.IsEmpty)
                 {
                     // Trim to the first 2 characters
                     string culture2Chars = cultureString.Split('-').First();
-                    localeRootElement = (isPrivate ? _privateRoot : _publicRoot).XPathSelectElement("//" + culture2Chars);
+                    localeRootElement = root.XPathSelectElement("//" + culture2Chars);
 
                     // If we're having any matches with first 2 chars, we're setting it as the new selector
                     if (localeRootElement != null && !localeRootElement.IsEmpty)
@@ -514,12 +515,7 @@ namespace PELRETEC.Localization
                         // the help texts)
                         if (cultureString == "en-US")
                         {
-                            if (MainWindow.Helper.LocaleForced)
-                            {
-                                if (LocalizationElementsMap[key] == "")
-                                    LocalizationElementsMap[key] = value;
-                            }
-                            else if (LocalizationElementsMap[key] == "" && key.Contains("help"))
+                            if (LocalizationElementsMap[key] == "" && (MainWindow.Helper.LocaleForced || key.Contains("help")))
                                 LocalizationElementsMap[key] = value;
                         }
 
